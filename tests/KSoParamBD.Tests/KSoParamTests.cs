@@ -129,11 +129,12 @@ namespace KSoParamBD.Tests
         {
             KSoParam param = server.Login();
             object ownerData = null;
-            object parameters = DBNull.Value;
+            object parameters = null;
             object dataOut;
             string error;
             int recsOut;
-            param.AS_Execute("dspArgs", "1;Ana", ref ownerData, ref ownerData);
+            param.AS_Execute("dspArgs", "1;Ana", ref parameters, ref ownerData);
+            parameters = DBNull.Value;
             Assert.Equal("1;Ana", param.AS_GetRecords("dspArgs", -1, out recsOut, 0, null, ref parameters, ref ownerData));
             Assert.Equal("", parameters);
             Assert.Equal(1, param.Generic(DBNull.Value, out dataOut));
