@@ -41,8 +41,9 @@ namespace KSoParamBD
         public void Set_Appserver(string valueA, string valueB) { 
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces com with a new channel on every call. Calling this again switches all later
-            // calls to the new endpoint.
+            // Replaces com with a new channel on every call, aborting the previous one. Calling this
+            // again switches all later calls to the new endpoint.
+            if (com != null) ((IClientChannel)com).Abort();
             com =  new KactusDiscovery.ServiceWrapper<IKSoParamWCF>(valueA, valueB).Channel;  
         }
 
@@ -52,7 +53,7 @@ namespace KSoParamBD
 
         /// <summary>
         /// A faulted WCF channel must be aborted, because Close on a faulted channel throws. Any
-        /// other state gets a normal close.
+        /// other state gets a normal close, and a close that fails on a dropped session aborts.
         /// </summary>
         public void Dispose()
         {
@@ -65,7 +66,14 @@ namespace KSoParamBD
                 }
                 else
                 {
-                    client.Close();
+                    try
+                    {
+                        client.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        client.Abort();
+                    }
                 }
             }
         }
@@ -344,11 +352,11 @@ namespace KSoParamBD
             }
             catch (TimeoutException e)
             {
-                // A timeout is returned as result 0 with the message in p_txtError, instead of as
-                // an exception. InicializaServer treats 0 as a successful login.
+                // A timeout is returned as the failed result -1 with the message in p_txtError,
+                // instead of as an exception, so InicializaServer does not retry unauthenticated.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return -1;
             }
             catch (Exception e)
             {

@@ -1,7 +1,10 @@
 namespace KSoParamBD.Tests
 {
     using System;
+    using System.Diagnostics;
+    using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.ServiceModel;
     using Xunit;
 
     public class KSoParamTests : IClassFixture<AppServerProcess>
@@ -14,7 +17,7 @@ namespace KSoParamBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_ReturnsTheUser_OrTheServiceErrorForAWrongPassword()
+        public void ProgramLogin_ReturnsTheUser_OrAnErrorForAWrongPasswordOrATimeout()
         {
             KSoParam param = server.Connect();
             object dataOut;
@@ -23,6 +26,14 @@ namespace KSoParamBD.Tests
             Assert.Equal(new object[] { "ana" }, (object[])dataOut);
             Assert.Equal(1, param.ProgramLogin(new object[] { "ana", "mala" }, out dataOut, out error));
             Assert.Equal("Usuario o contraseña incorrectos", error);
+            using (var own = new AppServerProcess())
+            {
+                KSoParam stalled = own.Login();
+                var channel = (IContextChannel)typeof(KSoParam).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(stalled);
+                channel.OperationTimeout = TimeSpan.FromSeconds(1);
+                Process.Start("kill", "-STOP " + own.Process.Id).WaitForExit();
+                Assert.NotEqual(0, stalled.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
+            }
         }
 
         [Fact]
@@ -84,11 +95,14 @@ namespace KSoParamBD.Tests
             using (var own = new AppServerProcess())
             {
                 KSoParam dropped = own.Login();
+                KSoParam faulted = own.Login();
                 own.Dispose();
-                // The client faults the dropped session's channel on the second failed call.
-                Assert.Throws<COMException>(() => dropped.Generic(new object[] { "x" }, out dataOut));
                 Assert.Throws<COMException>(() => dropped.Generic(new object[] { "x" }, out dataOut));
                 dropped.Dispose();
+                // The client faults the dropped session's channel on the second failed call.
+                Assert.Throws<COMException>(() => faulted.Generic(new object[] { "x" }, out dataOut));
+                Assert.Throws<COMException>(() => faulted.Generic(new object[] { "x" }, out dataOut));
+                faulted.Dispose();
             }
         }
 
