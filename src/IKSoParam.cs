@@ -11,7 +11,7 @@ namespace KSoParamBD
     [ComVisible(true), Guid("43C65F53-629E-4DC6-BCAE-986F3AF0D98E")]
     public interface IKSoParam
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string serviceName);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

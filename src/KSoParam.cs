@@ -24,27 +24,27 @@ namespace KSoParamBD
         private object g_data_out;
         private string g_Txterror;
         private string message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-        private string g_valueA;
-        private string g_valueB;
+        private string g_address;
+        private string g_serviceName;
     
        //***** Internal use only!
        private void InicializaServer(){
             // Rebuilds the channel from the stored arguments, then replays the last ProgramLogin
             // input. A nonzero login result becomes a COM error carrying the service's error text.
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_address, g_serviceName);
             if(this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0 ) {
                 throw new COMException(g_Txterror);
             }
         }
         
         // Agregar argumentos a la creación del canal.
-        public void Set_Appserver(string valueA, string valueB) { 
-            g_valueA = valueA;
-            g_valueB = valueB;
+        public void Set_Appserver(string address, string serviceName) { 
+            g_address = address;
+            g_serviceName = serviceName;
             // Replaces com with a new channel on every call, aborting the previous one. Calling this
             // again switches all later calls to the new endpoint.
             if (com != null) ((IClientChannel)com).Abort();
-            com =  new KactusDiscovery.ServiceWrapper<IKSoParamWCF>(valueA, valueB).Channel;  
+            com =  new KactusDiscovery.ServiceWrapper<IKSoParamWCF>(address, serviceName).Channel;  
         }
 
         private void OnChannelFaulted(object sender, EventArgs e) {
