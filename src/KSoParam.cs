@@ -105,12 +105,12 @@ namespace KSoParamBD
                 // One reconnect and one retry. An exception thrown by the retry is not caught by
                 // the handlers below and reaches the caller unwrapped.
                 this.InicializaServer();
-                object value2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (value2 == null)
+                value = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (value == null)
                 {
                     return DBNull.Value;
                 }
-                return value2;
+                return value;
             }
             catch (TimeoutException e)
             {
@@ -137,7 +137,7 @@ namespace KSoParamBD
                 Params = "";
             }
             object[] objArray;
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 objArray = (object[])Params;
             }
@@ -146,14 +146,14 @@ namespace KSoParamBD
                 objArray = new object[1];
                 objArray[0] = Params;
             }
-            object obj3;
+            object records;
             try
             {
-                obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                records = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
                 // Params is reset to "" after the call. The array the service returns through ref
                 // objArray is not passed back to the COM caller.
                 Params = "";
-                return obj3;
+                return records;
             }
             catch (FaultException e)
             {
@@ -164,17 +164,17 @@ namespace KSoParamBD
                 this.InicializaServer();
                 // The retry reuses objArray and OwnerData, which the failed call may already have
                 // changed.
-                object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                records = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
                 Params = "";
-                return obj4;
+                return records;
             }
-            catch (TimeoutException e2)
+            catch (TimeoutException e)
             {
-                throw new COMException(e2.GetType().FullName + this.message);
+                throw new COMException(e.GetType().FullName + this.message);
             }
-            catch (Exception e2)
+            catch (Exception e)
             {
-                throw new COMException(e2.GetType().FullName + e2.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -326,13 +326,12 @@ namespace KSoParamBD
                 // The input is stored before the call, so InicializaServer replays the most recent
                 // attempt even if that attempt failed.
                 g_data_in = p_data_in;
-                object[] objArray3;
+                object[] dataOut;
                 // p_data_in must be an object[]. Because the cast is inside the try, a wrong type
                 // is reported through the general catch as a COMException.
-                object[] objArray2 = (object[])p_data_in;
-                int num = this.com.ProgramLogin(objArray2, out objArray3, out p_txtError);
-                p_data_out = objArray3;
-                return num;
+                int result = this.com.ProgramLogin((object[])p_data_in, out dataOut, out p_txtError);
+                p_data_out = dataOut;
+                return result;
             }
             catch (FaultException e)
             {
@@ -380,10 +379,10 @@ namespace KSoParamBD
             }
             try
             {
-                object[] objArray2;
-                int num = this.com.Generic(objArray, out objArray2);
-                pDataOUT = objArray2;
-                return num;
+                object[] dataOut;
+                int result = this.com.Generic(objArray, out dataOut);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (FaultException e)
             {
@@ -458,12 +457,11 @@ namespace KSoParamBD
         {
             try
             {
-                object[] objArray2;
+                object[] dataOut;
                 // A wrong argument type fails the cast inside the try and becomes a COMException
                 // through the general catch.
-                object[] objArray = (object[])pArrPrograma;
-                this.com.BuscarPathProgramaArreglo(objArray, pStParams, pStTipUsua, pStCodUsua, out objArray2);
-                pDataOUT = objArray2;
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                pDataOUT = dataOut;
             }
             catch (FaultException e)
             {
@@ -487,8 +485,7 @@ namespace KSoParamBD
         {
             try
             {
-                object[] objArray = (object[])pDataIN;
-                return this.com.GenerarRMT(objArray);
+                return this.com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -512,8 +509,7 @@ namespace KSoParamBD
         {
             try
             {
-                object[] objArray = (object[])pDataIN;
-                this.com.AsignaEmpresa(objArray);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -539,11 +535,10 @@ namespace KSoParamBD
         {
             try
             {
-                object[] objArray2;
-                object[] objArray = (object[])pDataIN;
-                int num = this.com.EjecutarSQL(objArray, out objArray2, out pStError);
-                pDataOUT = objArray2;
-                return num;
+                object[] dataOut;
+                int result = this.com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (FaultException e)
             {
